@@ -108,7 +108,7 @@ public static class Program
         var game = Make("Game");
         var introCam = Make("IntroCam", active: false);
         var introText = Make("IntroText", y: 2);
-        introText.AddComponent<TextMeshPro>().text = "Nine frames wait\nClick them in turn";
+        introText.AddComponent<TextMeshPro>().text = "The frames wait\nClick them in turn";
         introText.AddComponent<TextShuffler>();
         var clickBlock = Make("ClickBlock", z: -5);
         clickBlock.AddComponent<BoxCollider>().size = new Vector3(100, 100, 0.1f);
