@@ -256,14 +256,17 @@ namespace UnityEngine
         {
             GameObject hit = null;
             float nearest = float.MaxValue;
-            foreach (var go in all)
+            if (Mouse is Vector3 p)
             {
-                var box = go.GetComponent<BoxCollider>();
-                if (Mouse is not Vector3 p || !box || !box.enabled || !go.activeInHierarchy) continue;
-                var (c, size) = (go.transform.position, Vector3.Scale(box.size, go.transform.lossyScale));
-                if (Math.Abs(p.x - c.x) * 2 <= Math.Abs(size.x) && Math.Abs(p.y - c.y) * 2 <= Math.Abs(size.y) && c.z < nearest)
+                foreach (var go in all)
                 {
-                    (hit, nearest) = (go, c.z);
+                    var box = go.GetComponent<BoxCollider>();
+                    if (!box || !box.enabled || !go.activeInHierarchy) continue;
+                    var (c, size) = (go.transform.position, Vector3.Scale(box.size, go.transform.lossyScale));
+                    if (Math.Abs(p.x - c.x) * 2 <= Math.Abs(size.x) && Math.Abs(p.y - c.y) * 2 <= Math.Abs(size.y) && c.z < nearest)
+                    {
+                        (hit, nearest) = (go, c.z);
+                    }
                 }
             }
             if (hit != hovered)

@@ -31,8 +31,8 @@ public class GameTests : IDisposable
         Host.Frame();
     }
 
-    /// <summary>Through the intro and the world's first stage, until the final puzzle is shown.</summary>
-    void ToStage2()
+    /// <summary>Through the intro and the first world frame, until its timeline lets clicks through.</summary>
+    void ToStage1()
     {
         Start();
         Host.Run(11);
@@ -40,6 +40,12 @@ public class GameTests : IDisposable
         Host.Run(2.1f);
         Click("World1Frame");
         Host.Run(3.2f);
+    }
+
+    /// <summary>Then through the steps, until the final puzzle is shown.</summary>
+    void ToStage2()
+    {
+        ToStage1();
         Click("Step1Frame");
         Click("Step2Frame");
         Click("Step3Frame");
@@ -188,12 +194,7 @@ public class GameTests : IDisposable
     [Fact]
     public void OrderedStepsUnlockOneAtATimeThenCompleteTheSet()
     {
-        Start();
-        Host.Run(11);
-        Click("IntroFrame");
-        Host.Run(2.1f);
-        Click("World1Frame");
-        Host.Run(3.2f);
+        ToStage1();
         Assert.True(Active("Step1Frame"));
         Assert.False(Active("Step2Frame") || Active("Step3Frame"));
         Click("Step1Frame");
