@@ -81,6 +81,8 @@ public class Activater : MonoBehaviour
         if (isActivated)
         {
             isActivated = false;
+            // A pending InternalActivate would otherwise enable the objects after this.
+            StopAllCoroutines();
 
             // Lets the frame be clicked again.
             if (clickable != null)

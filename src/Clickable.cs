@@ -141,8 +141,10 @@ public class Clickable : MonoBehaviour
     }
     public void Show()
     {
-        // Cancels a pending HideAsync so this object is not switched off after it was shown again.
+        // Cancels a pending HideAsync so this object is not switched off after it was shown again, and
+        // switches it back on when HideAsync already has.
         StopAllCoroutines();
+        gameObject.SetActive(true);
         canClick = true;
         for (int i = 0; i < corners.Length; i++)
         {

@@ -74,15 +74,14 @@ public class TextShuffler : MonoBehaviour
                     }
                 }
 
-                // An empty text makes newMix empty, and these Substring calls then throw.
-                if (newMix.Substring(newMix.Length - 1, 1) == " ")
+                if (newMix.EndsWith(" "))
                 {
                     newMix = newMix.Substring(0, newMix.Length - 1) + "-";
                 }
 
                 // A leading or trailing space is swapped for a dash so the edge of a scrambled
                 // label stays visible.
-                if (newMix.Substring(0, 1) == " ")
+                if (newMix.StartsWith(" "))
                 {
                     newMix = "-" + newMix.Substring(1, newMix.Length - 1);
                 }
@@ -93,7 +92,7 @@ public class TextShuffler : MonoBehaviour
                 newMix = parent;
 
                 // The sound plays on restore only if the last shown text was scrambled.
-                if (parent != lastMix)
+                if (parent != tm.text)
                 {
                     wasMixed = true;
                 }

@@ -139,6 +139,11 @@ public class GameTests : IDisposable
         Near(new Vector3(0.8f, -0.4f, 0), GameObject.Find("IntroFrame").transform.GetChild(3).localPosition);
         Click("IntroFrame");
         Assert.Equal(2, Count("sound chime (volume 1.00, pitch 1.00)"));
+
+        Host.Run(0.3f);
+        Assert.False(Active("IntroFrame"));
+        Get<Activater>("Intro").Deactivate();
+        Assert.True(Active("IntroFrame"));
     }
 
     [Fact]
