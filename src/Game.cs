@@ -36,8 +36,8 @@ public class Game : MonoBehaviour
         // A fixed 11 s intro runs before clicking is allowed.
         yield return new WaitForSeconds(11f);
 
-        introActivator.gameObject.SetActive(true);
-        introText.gameObject.SetActive(false);
+        introActivator.SetActive(true);
+        introText.SetActive(false);
 
         clickBlock.SetActive(false);
     }
@@ -54,15 +54,15 @@ public class Game : MonoBehaviour
     /// Waits the timeline's duration plus 0.1 s, so a 6 s timeline unblocks clicks at 6.1 s. Only
     /// at stage 2 does it also show the final puzzle.
     /// </summary>
-    private System.Collections.IEnumerator EnsureClicking(double d)
+    private System.Collections.IEnumerator EnsureClicking(double duration)
     {
-        yield return new WaitForSeconds((float)d);
+        yield return new WaitForSeconds((float)duration);
         clickBlock.SetActive(false);
 
         if (worldStage == 2)
         {
-            finalPuzzleButton.gameObject.SetActive(true);
-            finalPuzzle.gameObject.SetActive(true);
+            finalPuzzleButton.SetActive(true);
+            finalPuzzle.SetActive(true);
         }
     }
 

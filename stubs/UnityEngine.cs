@@ -28,7 +28,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal readonly bool scene = !Host.assetMode;
         public Transform transform { get; }
-        public GameObject gameObject => this;
         public bool activeSelf { get; internal set; } = true;
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
