@@ -34,7 +34,7 @@ public class Clickable : MonoBehaviour
         corners[2] = Instantiate(Settings.CornerPrefab,     transform.TransformPoint(new Vector3(-col.size.x / 2f, -col.size.y / 2f, 0)), transform.rotation, transform).transform;
         corners[3] = Instantiate(Settings.CornerPrefab,     transform.TransformPoint(new Vector3(col.size.x / 2f, -col.size.y / 2f, 0)), transform.rotation, transform).transform;
 
-        for (int i = 0; i <= 3; i++)
+        for (int i = 0; i < corners.Length; i++)
         {
             // Parented to this transform, so this holds ±size/2 in local units. A 2 by 1 collider
             // gives (±1, ±0.5, 0).

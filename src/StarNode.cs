@@ -33,9 +33,9 @@ public class StarNode : MonoBehaviour
 
             pfx.gameObject.SetActive(true);
             pfx.transform.LookAt(parentNode.transform.position);
-            var m = pfx.main;
+            var main = pfx.main;
             // Lifetime grows with the distance to the parent: a node 25 units away gets 2.5 s.
-            m.startLifetime = Vector3.Distance(transform.position, parentNode.transform.position) / 10;
+            main.startLifetime = Vector3.Distance(transform.position, parentNode.transform.position) / 10;
         }
         else
         {

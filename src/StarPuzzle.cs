@@ -27,10 +27,10 @@ public class StarPuzzle : MonoBehaviour
 
         didWin = true;
 
-        var c = gameObject.GetComponentsInChildren<Clickable>();
-        for(int i = 0; i < c.Length; i++)
+        var clickables = gameObject.GetComponentsInChildren<Clickable>();
+        for(int i = 0; i < clickables.Length; i++)
         {
-            c[i].Hide();
+            clickables[i].Hide();
         }
         winActivater.ManuallyActivate();
     }
